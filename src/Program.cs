@@ -1,11 +1,17 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace ChromePrivacyGuard
 {
     class Program
     {
+        // A tracking member: its key holds client_id or ongoing_logs; an array value may run on past its line.
+        const string trackingMember = "\"[^\"]*(client_id|ongoing_logs)[^\"]*\"\\s*:\\s*(\\[[^\\]]*\\]?|\\{[^{}]*\\}|\"[^\"]*\"|[^,}\\]]*)";
+        const string reportingEnabled = "(\"reporting_enabled\"\\s*:\\s*)true";
+        static int openBrackets;
+
         static void Main(string[] args)
         {
             string strLocalAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -55,14 +61,13 @@ namespace ChromePrivacyGuard
 
         private static string checkReportingEnabled(string currentLine)
         {
-            // A prompt appears for every line holding both words. The default button is No.
-            if (currentLine.Contains("reporting_enabled") && currentLine.Contains("true"))
+            // A prompt appears for every line where reporting_enabled is true. The default button is No.
+            if (Regex.IsMatch(currentLine, reportingEnabled))
             {
                 DialogResult result = MessageBox.Show("Chrome is configured to submit your personal data to Google. Do you wish to change this?", "Chrome Privacy", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
                 if (result == DialogResult.Yes)
                 {
-                    // Ends in "\n" because it replaces a line that already had its break added.
-                    return "      \"reporting_enabled\": false,\n";
+                    return Regex.Replace(currentLine, reportingEnabled, "${1}false");
                 }
             }
             return currentLine;
@@ -70,14 +75,17 @@ namespace ChromePrivacyGuard
 
         private static string checkClientId(string currentLine)
         {
-            if (!currentLine.Contains("client_id") && !currentLine.Contains("ongoing_logs"))
+            // Each tracking member goes with one comma beside it; lines of an array it leaves open go until it closes.
+            string cleanedLine = openBrackets > 0 ? "" : Regex.Replace(currentLine, trackingMember + "\\s*,|,\\s*" + trackingMember + "|" + trackingMember, "");
+            openBrackets += currentLine.Split('[').Length - currentLine.Split(']').Length - cleanedLine.Split('[').Length + cleanedLine.Split(']').Length;
+            if (cleanedLine == currentLine)
             {
                 return currentLine + "\n";
             }
             else
             {
                 Console.WriteLine("Removed line " + currentLine);
-                return "";
+                return cleanedLine.Trim().Length > 0 ? cleanedLine + "\n" : "";
             }
         }
     }

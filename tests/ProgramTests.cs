@@ -37,21 +37,21 @@ public class ProgramTests
     [Fact]
     public void CleansLocalStateAndStartsChrome()
     {
-        Install("{\n\"client_id\": \"a\",\n\n\"ongoing_logs\": [],\n\"x\": 1\n}\n");
+        Install("{\n\"client_id\": \"a\",\n\n\"ongoing_logs\": [\n\"l\"\n],\n\"m\": {\"y\": 2, \"client_id2\": \"b\", \"ongoing_logs2\": [{\"d\": 3}]},\n\"x\": 1\n}\n");
         string output = Run();
         Assert.Contains("Removed line \"client_id\": \"a\",", output);
-        Assert.Contains("Removed line \"ongoing_logs\": [],", output);
-        Assert.Equal("{\n\n\"x\": 1\n}\n" + Environment.NewLine, File.ReadAllText(LocalState));
+        Assert.Contains("Removed line \"ongoing_logs\": [", output);
+        Assert.Equal("{\n\n\"m\": {\"y\": 2},\n\"x\": 1\n}\n" + Environment.NewLine, File.ReadAllText(LocalState));
         for (int i = 0; i < 50 && !File.Exists(Started); i++) Thread.Sleep(100);
         Assert.True(File.Exists(Started));
     }
 
     [Theory]
-    [InlineData("Yes", "      \"reporting_enabled\": false,\n")]
-    [InlineData("No", "\"reporting_enabled\": true,\n")]
+    [InlineData("Yes", "{\"reporting_enabled\": false}\n")]
+    [InlineData("No", "{\"reporting_enabled\": true}\n")]
     public void AsksBeforeTurningReportingOff(string press, string written)
     {
-        Install("\"reporting_enabled\": true,\n");
+        Install("{\"reporting_enabled\": true}\n");
         Run(press);
         Assert.Equal(written + Environment.NewLine, File.ReadAllText(LocalState));
     }
